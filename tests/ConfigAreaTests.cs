@@ -53,6 +53,20 @@ public class ConfigAreaTests
         Assert.Contains(":10003000FFFFFFFFFFFFFFFFFFFFFFFF3D0B511B18", hex);
     }
 
+    [Fact]
+    public void PlacesRecordsAtTheirAddressesAcrossA64KBoundary()
+    {
+        using var mono = Program();
+        File.WriteAllText(mono["Project.hex"], ":10FFF00000100020C1000000C9000000CB0000007C\n:020000040001F9\n:08001000CD000000CF0000004C\n:00000001FF\n");
+
+        mono.Run();
+
+        byte[] expected = Data[..16].Concat(Enumerable.Repeat((byte)0xFF, 16)).Concat(Data[16..]).Concat(Enumerable.Repeat((byte)0xFF, 20)).Concat(Convert.FromHexString("c0edf104")).ToArray();
+        Assert.Equal(expected, File.ReadAllBytes(mono["app_project.bin"]));
+        Assert.Equal(new[] { ":10FFF00000100020C1000000C9000000CB0000007C", ":020000040001F9", ":10000000FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF00",
+            ":10001000CD000000CF000000FFFFFFFFFFFFFFFF4C", ":10002000FFFFFFFFFFFFFFFFFFFFFFFFC0EDF1043A", ":00000001FF" }, File.ReadAllLines(mono["app_project.hex"]));
+    }
+
     [Theory]
     [InlineData("CODE_PROTECT_DIS=1", 24)]
     [InlineData("CODE_PROTECT_DIS=0", 64)]

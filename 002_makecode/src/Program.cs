@@ -69,7 +69,7 @@ namespace makecode
         public static class OperateIniFile
         {
             [DllImport("kernel32")]
-            private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+            private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
 
             [DllImport("kernel32")]
             private static extern long GetPrivateProfileString(string section,string key, string def, StringBuilder retVal,int size, string filePath);
@@ -126,7 +126,7 @@ namespace makecode
 
         /// <summary>
         /// Writes the config image as HEX and binary, then optionally repacks the app HEX. Returns
-        /// false only when the app data is too long for MAIN_CODE_LENGTH.
+        /// false when the app HEX is missing or its data is too long for MAIN_CODE_LENGTH.
         /// </summary>
         public static bool ReadHexFile(string fileName, string appfileName)
         {
@@ -293,6 +293,10 @@ namespace makecode
             {
                 return true;
             }
+            if (File.Exists(appfileName) == false)
+            {
+                return false;
+            }
             FileStream aa1 = new FileStream(path5, FileMode.CreateNew);
             using (FileStream aa2 = new FileStream(appfileName, FileMode.Open))
             {
@@ -300,12 +304,21 @@ namespace makecode
                 string str3 = "";
                 string str4 = "";
                 bool run_als = true;
+                int ext_addr = 0;
                 StreamReader sw2 = new StreamReader(aa2);
                 StreamWriter sw1 = new StreamWriter(aa1);
                 do
                 {
                     str4 = sw2.ReadLine();
-                } while (!(str4 == null || (str4.Substring(0, 1) == ":" && ((str4.Substring(1, 8) == "00000001") || str4.Substring(8, 1) == "4"))));
+                } while (!(str4 == null || (str4.Substring(0, 1) == ":" && ((str4.Substring(1, 8) == "00000001") || str4.Substring(8, 1) == "4" || str4.Substring(8, 1) == "0"))));
+                // Only an extended linear address record that comes before any data heads the
+                // output. Reading starts again from the top, so no data record is skipped.
+                if (str4 != null && str4.Substring(8, 1) != "4")
+                {
+                    str4 = null;
+                }
+                aa2.Position = 0;
+                sw2.DiscardBufferedData();
                 while (true)
                 {
                     str2 = sw2.ReadLine();
@@ -319,24 +332,30 @@ namespace makecode
                         {
                             break;
                         }
+                        else if (str2.Substring(8, 1) == "4")
+                        {
+                            ext_addr = Convert.ToInt32(str2.Substring(9, 4), 16);
+                        }
                         else if (str2.Substring(8, 1) == "0" || str2.Substring(8, 1) == "1")
                         {
+                            int rec_addr = (ext_addr << 16) + Convert.ToInt32(str2.Substring(3, 4), 16);
                             if (run_als == true)
                             {
-                                // Only the first data record's 16-bit address is kept. Every
+                                // Only the first data record's full address is kept. Every
                                 // output record counts up from it.
-                                apphex_addr = Convert.ToInt32(str2.Substring(3, 4), 16);
+                                apphex_addr = rec_addr;
                                 run_als = false;
                             }
                             // Drops the 9-character ":LLAAAATT" prefix and the 2-character
-                            // checksum, keeping only the data hex. Records are joined end to end,
-                            // so the output treats the data as contiguous from the first record's
-                            // address.
-                            str3 = str3 + str2.Substring(9, str2.Length - 11);
+                            // checksum, keeping only the data hex. Each record is placed at its
+                            // distance from the first record's address, and a gap is filled
+                            // with 0xFF.
+                            str3 = str3.PadRight((rec_addr - apphex_addr) * 2, 'F') + str2.Substring(9, str2.Length - 11);
                         }
                     }
                 }
                 int len0 = str3.Length;
+                ext_addr = str4 == null ? 0 : Convert.ToInt32(str4.Substring(9, 4), 16);
                 bool main_crc_check = false;
                 bool code_protect = false;
                 uint len;
@@ -415,7 +434,13 @@ namespace makecode
                     }
                     for (int m = 0; m < row; m++)
                     {
-                        string str1 = ":10" + string.Format("{0:X4}", apphex_addr) + "00";
+                        if (((apphex_addr >> 16) & 0xFFFF) != ext_addr)
+                        {
+                            // A new extended linear address record each time the upper half changes.
+                            ext_addr = (apphex_addr >> 16) & 0xFFFF;
+                            sw1.WriteLine(":02000004" + string.Format("{0:X4}{1:X2}", ext_addr, (0x100 - (6 + (ext_addr >> 8) + (ext_addr & 0xff)) % 256) & 0xff));
+                        }
+                        string str1 = ":10" + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
                         sum = 0;
                         for (int n = 0; n < 16; n++)
                         {
@@ -451,10 +476,16 @@ namespace makecode
                     // running address.
                     for (int m1 = (bz.Length / 16) + 1, m = 0; m < m1; m++)
                     {
+                        if (((apphex_addr >> 16) & 0xFFFF) != ext_addr)
+                        {
+                            // A new extended linear address record each time the upper half changes.
+                            ext_addr = (apphex_addr >> 16) & 0xFFFF;
+                            sw1.WriteLine(":02000004" + string.Format("{0:X4}{1:X2}", ext_addr, (0x100 - (6 + (ext_addr >> 8) + (ext_addr & 0xff)) % 256) & 0xff));
+                        }
                         if (m < m1 - 1)
                         {
                             sum = 0;
-                            str1 = ":10" + string.Format("{0:X4}", apphex_addr) + "00";
+                            str1 = ":10" + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
                             for (int n = 0; n < 16; n++)
                             {
                                 sum = sum + bz[m * 16 + n];
@@ -470,7 +501,7 @@ namespace makecode
                         else
                         {
                             sum = 0;
-                            str1 = ":" + string.Format("{0:X2}", bz.Length % 16) + string.Format("{0:X4}", apphex_addr) + "00";
+                            str1 = ":" + string.Format("{0:X2}", bz.Length % 16) + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
                             for (int n = 0; n < bz.Length % 16; n++)
                             {
                                 sum = sum + bz[m * 16 + n];
