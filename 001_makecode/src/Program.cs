@@ -317,7 +317,7 @@ namespace makecode
                 }
              
                 
-                 for (int i = 0; i < new_len; i += 2)
+                 for (int i = 0; i < data_src.Length; i += 2)
                  {
                      char[] chars = new char[] { (char)(data_src[i]), (char)(data_src[i + 1]) };
                      new_string = new string(chars);
@@ -372,7 +372,7 @@ namespace makecode
 					        int write_sum1 = 0;
 					        
 					        int count = in_databuf.Length /16 + 1;
-					        if (strReadDate != "" || strReadDate != null || strReadDate != string.Empty)
+					        if (strReadDate != "" && strReadDate != null && strReadDate != string.Empty)
 					        {
 					            app_hex_sw.WriteLine(strReadDate);
 					        }
@@ -580,7 +580,7 @@ namespace makecode
         public static class OperateIniFile
         {
             [DllImport("kernel32")]
-            private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+            private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
             [DllImport("kernel32")]
             private static extern long GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
             /// <summary>
@@ -716,7 +716,7 @@ namespace makecode
                 return;
             }
             // The pin count must fit in the single header byte, so it must be 1..255.
-            if (combin_chip_pin_num == 0 || combin_chip_pin_num > 0xff)
+            if (combin_chip_pin_num <= 0 || combin_chip_pin_num > 0xff)
             {
                 Console.WriteLine("芯片引脚错误");
                 return;
