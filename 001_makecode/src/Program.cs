@@ -219,7 +219,10 @@ namespace makecode
                 return true;
             }
         
-        
+            if (File.Exists(appfileName) == false)
+            {
+                return false;
+            }
             fApp_HexOutPut = new FileStream(app_path_OutPut, FileMode.CreateNew);
             using (FileStream file = new FileStream(appfileName, FileMode.Open))
             {
