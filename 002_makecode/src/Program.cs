@@ -136,82 +136,82 @@ namespace makecode
             {
                 app_en = false;
             }
-            string path3 = System.AppDomain.CurrentDomain.BaseDirectory + "\\main_update_nvr0_2_usr_cfg.hex";
-            string path4 =System.AppDomain.CurrentDomain.BaseDirectory + "\\main_update_nvr0_2_usr_cfg.bin";
+            string cfg_hex_path = System.AppDomain.CurrentDomain.BaseDirectory + "\\main_update_nvr0_2_usr_cfg.hex";
+            string cfg_bin_path =System.AppDomain.CurrentDomain.BaseDirectory + "\\main_update_nvr0_2_usr_cfg.bin";
            
             // Output names depend on this flag. Main always sets it to 0, so the usr_cfg.* names
             // are used.
             if (CHIP_CFG.UPDATE_NVR0_2_FROM_MAIN == 0)
             {
-                path3 = System.AppDomain.CurrentDomain.BaseDirectory + "\\usr_cfg.hex";
-                path4 = System.AppDomain.CurrentDomain.BaseDirectory + "\\usr_cfg.bin";
+                cfg_hex_path = System.AppDomain.CurrentDomain.BaseDirectory + "\\usr_cfg.hex";
+                cfg_bin_path = System.AppDomain.CurrentDomain.BaseDirectory + "\\usr_cfg.bin";
             }
-            string path5 = System.AppDomain.CurrentDomain.BaseDirectory + "\\app_project.hex";
-            string path6 = System.AppDomain.CurrentDomain.BaseDirectory + "\\app_project.bin";
+            string app_hex_path = System.AppDomain.CurrentDomain.BaseDirectory + "\\app_project.hex";
+            string app_bin_path = System.AppDomain.CurrentDomain.BaseDirectory + "\\app_project.bin";
             // These counters are static, so they are reset before each run.
             hex_len = 0;
             hex_addr = 0;
             apphex_len = 0;
             apphex_addr = 0;
             // FileMode.CreateNew throws if the file exists, so old outputs are deleted first.
-            if (File.Exists(path3))
+            if (File.Exists(cfg_hex_path))
             {
-                System.IO.File.Delete(path3);
+                System.IO.File.Delete(cfg_hex_path);
             }
-            if (File.Exists(path4))
+            if (File.Exists(cfg_bin_path))
             {
-                System.IO.File.Delete(path4);
+                System.IO.File.Delete(cfg_bin_path);
             }
             if (app_en == true)
             {
-                if (File.Exists(path5))
+                if (File.Exists(app_hex_path))
                 {
-                    System.IO.File.Delete(path5);
+                    System.IO.File.Delete(app_hex_path);
                 }
-                if (File.Exists(path6))
+                if (File.Exists(app_bin_path))
                 {
-                    System.IO.File.Delete(path6);
+                    System.IO.File.Delete(app_bin_path);
                 }
             }
-            FileStream fs = new FileStream(path3, FileMode.CreateNew);
+            FileStream fs = new FileStream(cfg_hex_path, FileMode.CreateNew);
             StreamWriter sw = new StreamWriter(fs);
             // This extended linear address record sets the upper address half to 0x1FF0, so the
             // records below start at 0x1FF00000.
-            string str = ":020000041FF0EB";
-            int i = 0;
+            string cfg_head_record = ":020000041FF0EB";
+            int app_index = 0;
             // The image is 0x1200 bytes of 0xFF with the 64-byte config block in the last 64
             // bytes, at offsets 0x11C0-0x11FF. 0x1200 is a multiple of 16, so this always produces
             // 288 full records.
-            uint aa = 0x1200;
-            byte[] sixteen_betys = new byte[aa];
-            for (int j = 0; j < aa; j++)
+            uint cfg_image_len = 0x1200;
+            byte[] cfg_image = new byte[cfg_image_len];
+            for (int j = 0; j < cfg_image_len; j++)
             {
-                sixteen_betys[j] = 0xFF;
+                cfg_image[j] = 0xFF;
             }
             for (int jj = 0; jj < 64; jj++)
             {
-                sixteen_betys[aa - 64 + jj] = sixty_four_betys[jj];
+                cfg_image[cfg_image_len - 64 + jj] = sixty_four_betys[jj];
             }
-            if (sixteen_betys.Length % 16 == 0)
+            if (cfg_image.Length % 16 == 0)
             {
-                int row = sixteen_betys.Length / 16;
+                int row = cfg_image.Length / 16;
                 int sum = 0;
                 hex_addr = 0;
-                if (!(str == "" || str == null || str == string.Empty))
+                if (!(cfg_head_record == "" || cfg_head_record == null || cfg_head_record == string.Empty))
                 {
-                    sw.WriteLine(str);
+                    sw.WriteLine(cfg_head_record);
                 }
                 for (int m = 0; m < row; m++)
                 {
                     hex_addr_tmp = hex_addr;
                     // Record addresses are written as 4 hex digits. Only the low 16 bits are
                     // meaningful, with the upper half set by the type-04 record.
-                    string str1 = ":10" + string.Format("{0:X4}", hex_addr_tmp) + "00";
+                    string record = ":10" + string.Format("{0:X4}", hex_addr_tmp) + "00";
                     sum = 0;
                     for (int n = 0; n < 16; n++)
                     {
-                        sum = sum + sixteen_betys[m * 16 + n];
-                        str1 = str1 + string.Format("{0:X2}", sixteen_betys[m * 16 + n]);
+                        sum = sum + cfg_image[m * 16 + n];
+                        record = record + string.Format("{0:X2}", cfg_image[m * 16 + n]);
                     }
                     byte[] addr = BitConverter.GetBytes(hex_addr_tmp);
                     // addr[0] and addr[1] are the low and high address bytes. The record type is
@@ -224,9 +224,9 @@ namespace makecode
                     // the checksum is 0x100 - 0x10 = 0xF0.
                     sum = 0x100 - sum % 256;
                     sum = sum & 0xff;
-                    str1 = str1 + string.Format("{0:X2}", Convert.ToByte(sum));
+                    record = record + string.Format("{0:X2}", Convert.ToByte(sum));
                     hex_addr = hex_addr + 16;
-                    sw.WriteLine(str1);
+                    sw.WriteLine(record);
                 }
                 // The end-of-file record is written without a trailing newline.
                 sw.Write(end_lab);
@@ -239,55 +239,55 @@ namespace makecode
             {
                 int sum = 0;
 
-                 string str1 = null;
+                 string record = null;
                  // One extra pass emits the short final record holding the leftover Length % 16
                  // bytes.
-                 for (int m1 = (sixteen_betys.Length / 16) + 1, m = 0; m < m1; m++)
+                 for (int m1 = (cfg_image.Length / 16) + 1, m = 0; m < m1; m++)
                 {
                     if (m < m1 - 1)
                     {
                         sum = 0;
-                        str1 = ":10" + string.Format("{0:X4}", hex_addr) + "00";
+                        record = ":10" + string.Format("{0:X4}", hex_addr) + "00";
                         for (int n = 0; n < 16; n++)
                         {
-                            sum = sum + sixteen_betys[m * 16 + n];
-                            str1 = str1 + string.Format("{0:X2}", sixteen_betys[m * 16 + n]);
+                            sum = sum + cfg_image[m * 16 + n];
+                            record = record + string.Format("{0:X2}", cfg_image[m * 16 + n]);
                         }
-                        byte[] tt = BitConverter.GetBytes(hex_addr);
-                        sum = sum + tt[0] + tt[1] + 0x10;
+                        byte[] addr = BitConverter.GetBytes(hex_addr);
+                        sum = sum + addr[0] + addr[1] + 0x10;
                         sum = 0x100 - sum % 256;
                         sum = sum & 0xff;
-                        str1 = str1 + string.Format("{0:X2}", Convert.ToByte(sum));
+                        record = record + string.Format("{0:X2}", Convert.ToByte(sum));
                         hex_addr = hex_addr + 16;
                     }
                     else
                     {
                         sum = 0;
-                        str1 = ":" + string.Format("{0:X2}", sixteen_betys.Length % 16) + string.Format("{0:X4}", hex_addr) + "00";
-                        for (int n = 0; n < sixteen_betys.Length % 16; n++)
+                        record = ":" + string.Format("{0:X2}", cfg_image.Length % 16) + string.Format("{0:X4}", hex_addr) + "00";
+                        for (int n = 0; n < cfg_image.Length % 16; n++)
                         {
-                            sum = sum + sixteen_betys[m * 16 + n];
-                            str1 = str1 + string.Format("{0:X2}", sixteen_betys[m * 16 + n]);
+                            sum = sum + cfg_image[m * 16 + n];
+                            record = record + string.Format("{0:X2}", cfg_image[m * 16 + n]);
                         }
-                        byte[] tt = BitConverter.GetBytes(hex_addr);
+                        byte[] addr = BitConverter.GetBytes(hex_addr);
                         // The count field of the short record takes the place of 0x10 in the
                         // checksum sum.
-                        sum = sum + Convert.ToByte(tt[0] + tt[1] + (sixteen_betys.Length % 16));
+                        sum = sum + Convert.ToByte(addr[0] + addr[1] + (cfg_image.Length % 16));
                         sum = 0x100 - sum % 256;
                         sum = sum & 0xff;
-                        str1 = str1 + string.Format("{0:X2}", Convert.ToByte(sum));
+                        record = record + string.Format("{0:X2}", Convert.ToByte(sum));
                         // Pushes m past m1 so the loop ends after the short record.
-                        m = m + ((sixteen_betys.Length) % 16);
-                        hex_addr = hex_addr + (sixteen_betys.Length % 16);
+                        m = m + ((cfg_image.Length) % 16);
+                        hex_addr = hex_addr + (cfg_image.Length % 16);
                     }
-                    sw.WriteLine(str1);
+                    sw.WriteLine(record);
                 }
                 sw.Write(end_lab);
                 sw.Close();
                 fs.Close();
             }
             // The binary is the same buffer as the HEX records, including the 0xFF fill.
-            write2File(path4,sixteen_betys);
+            write2File(cfg_bin_path,cfg_image);
 
             if (app_en == false)
             {
@@ -297,65 +297,65 @@ namespace makecode
             {
                 return false;
             }
-            FileStream aa1 = new FileStream(path5, FileMode.CreateNew);
-            using (FileStream aa2 = new FileStream(appfileName, FileMode.Open))
+            FileStream app_hex_out = new FileStream(app_hex_path, FileMode.CreateNew);
+            using (FileStream app_hex_in = new FileStream(appfileName, FileMode.Open))
             {
-                string str2 = "";
-                string str3 = "";
-                string str4 = "";
-                bool run_als = true;
+                string line = "";
+                string app_data = "";
+                string app_head_record = "";
+                bool first_record = true;
                 int ext_addr = 0;
-                StreamReader sw2 = new StreamReader(aa2);
-                StreamWriter sw1 = new StreamWriter(aa1);
+                StreamReader app_reader = new StreamReader(app_hex_in);
+                StreamWriter app_writer = new StreamWriter(app_hex_out);
                 do
                 {
-                    str4 = sw2.ReadLine();
-                } while (!(str4 == null || (str4.Substring(0, 1) == ":" && ((str4.Substring(1, 8) == "00000001") || str4.Substring(8, 1) == "4" || str4.Substring(8, 1) == "0"))));
+                    app_head_record = app_reader.ReadLine();
+                } while (!(app_head_record == null || (app_head_record.Substring(0, 1) == ":" && ((app_head_record.Substring(1, 8) == "00000001") || app_head_record.Substring(8, 1) == "4" || app_head_record.Substring(8, 1) == "0"))));
                 // Only an extended linear address record that comes before any data heads the
                 // output. Reading starts again from the top, so no data record is skipped.
-                if (str4 != null && str4.Substring(8, 1) != "4")
+                if (app_head_record != null && app_head_record.Substring(8, 1) != "4")
                 {
-                    str4 = null;
+                    app_head_record = null;
                 }
-                aa2.Position = 0;
-                sw2.DiscardBufferedData();
+                app_hex_in.Position = 0;
+                app_reader.DiscardBufferedData();
                 while (true)
                 {
-                    str2 = sw2.ReadLine();
-                    if (str2 == null)
+                    line = app_reader.ReadLine();
+                    if (line == null)
                     {
                         break;
                     }
-                    if (str2.Substring(0, 1) == ":")
+                    if (line.Substring(0, 1) == ":")
                     {
-                        if (str2.Substring(1, 8) == "00000001")
+                        if (line.Substring(1, 8) == "00000001")
                         {
                             break;
                         }
-                        else if (str2.Substring(8, 1) == "4")
+                        else if (line.Substring(8, 1) == "4")
                         {
-                            ext_addr = Convert.ToInt32(str2.Substring(9, 4), 16);
+                            ext_addr = Convert.ToInt32(line.Substring(9, 4), 16);
                         }
-                        else if (str2.Substring(8, 1) == "0" || str2.Substring(8, 1) == "1")
+                        else if (line.Substring(8, 1) == "0" || line.Substring(8, 1) == "1")
                         {
-                            int rec_addr = (ext_addr << 16) + Convert.ToInt32(str2.Substring(3, 4), 16);
-                            if (run_als == true)
+                            int rec_addr = (ext_addr << 16) + Convert.ToInt32(line.Substring(3, 4), 16);
+                            if (first_record == true)
                             {
                                 // Only the first data record's full address is kept. Every
                                 // output record counts up from it.
                                 apphex_addr = rec_addr;
-                                run_als = false;
+                                first_record = false;
                             }
                             // Drops the 9-character ":LLAAAATT" prefix and the 2-character
                             // checksum, keeping only the data hex. Each record is placed at its
                             // distance from the first record's address, and a gap is filled
                             // with 0xFF.
-                            str3 = str3.PadRight((rec_addr - apphex_addr) * 2, 'F') + str2.Substring(9, str2.Length - 11);
+                            app_data = app_data.PadRight((rec_addr - apphex_addr) * 2, 'F') + line.Substring(9, line.Length - 11);
                         }
                     }
                 }
-                int len0 = str3.Length;
-                ext_addr = str4 == null ? 0 : Convert.ToInt32(str4.Substring(9, 4), 16);
+                int app_data_len = app_data.Length;
+                ext_addr = app_head_record == null ? 0 : Convert.ToInt32(app_head_record.Substring(9, 4), 16);
                 bool main_crc_check = false;
                 bool code_protect = false;
                 uint len;
@@ -382,55 +382,55 @@ namespace makecode
                 // of the data.
                 if (code_protect == true || main_crc_check==true)
                 {
-                    // len0 counts hex characters, which is two per byte. The data must leave the
-                    // last 4 bytes of MAIN_CODE_LENGTH free for the CRC. For example, length
-                    // 0x8000 allows at most 0x7FFC bytes, which is 0xFFF8 characters.
-                    if (len0 > ((CHIP_CFG.MAIN_CODE_LENGTH - 4) * 2))
+                    // app_data_len counts hex characters, which is two per byte. The data must
+                    // leave the last 4 bytes of MAIN_CODE_LENGTH free for the CRC. For example,
+                    // length 0x8000 allows at most 0x7FFC bytes, which is 0xFFF8 characters.
+                    if (app_data_len > ((CHIP_CFG.MAIN_CODE_LENGTH - 4) * 2))
                     {
                         
                         Console.WriteLine("app文件超出配置代码长度限制");
-                        sw1.Close();
-                        aa1.Close();
-                        aa2.Close();
+                        app_writer.Close();
+                        app_hex_out.Close();
+                        app_hex_in.Close();
                         return false;
                     }
                     len = CHIP_CFG.MAIN_CODE_LENGTH;
                 }
                 else
                 {
-                    len = Convert.ToUInt32(len0) /2;
+                    len = Convert.ToUInt32(app_data_len) /2;
                 }
-                byte[] bz = new byte[len];
-                for (int m = 0; m < bz.Length; m++)
+                byte[] app_image = new byte[len];
+                for (int m = 0; m < app_image.Length; m++)
                 {
-                    bz[m] = 0xff;
+                    app_image[m] = 0xff;
                 }
-                for (int m = 0; m < len0; m += 2)
+                for (int m = 0; m < app_data_len; m += 2)
                 {
-                    // i was declared near the top of the method and is still 0 here. It serves as
-                    // the write index into bz.
-                    bz[i] = (byte)Int16.Parse(str3.Substring(m, 2), System.Globalization.NumberStyles.HexNumber);
+                    // app_index was declared near the top of the method and is still 0 here. It
+                    // serves as the write index into app_image.
+                    app_image[app_index] = (byte)Int16.Parse(app_data.Substring(m, 2), System.Globalization.NumberStyles.HexNumber);
 
-                    i++;
+                    app_index++;
                 }
                 if (main_crc_check==true)
                 {
                     // The CRC includes the 0xFF padding, so it depends on MAIN_CODE_LENGTH, not
                     // only on the data bytes.
-                    byte[] crc32 = BitConverter.GetBytes(crc32cal(bz, Convert.ToUInt32(CHIP_CFG.MAIN_CODE_LENGTH - 4)));
+                    byte[] crc32 = BitConverter.GetBytes(crc32cal(app_image, Convert.ToUInt32(CHIP_CFG.MAIN_CODE_LENGTH - 4)));
                     for (int z = 0; z < 4; z++)
                     {
                         // The CRC is stored little-endian in the last 4 bytes of the padded image.
-                        bz[CHIP_CFG.MAIN_CODE_LENGTH - 4 + z] = crc32[z];
+                        app_image[CHIP_CFG.MAIN_CODE_LENGTH - 4 + z] = crc32[z];
                     }
                 }
-                if (bz.Length % 16 == 0)
+                if (app_image.Length % 16 == 0)
                 {
-                    int row = bz.Length / 16;
+                    int row = app_image.Length / 16;
                     int sum = 0;
-                    if (!(str4 == "" || str4 == null || str4 == string.Empty))
+                    if (!(app_head_record == "" || app_head_record == null || app_head_record == string.Empty))
                     {
-                        sw1.WriteLine(str4);
+                        app_writer.WriteLine(app_head_record);
                     }
                     for (int m = 0; m < row; m++)
                     {
@@ -438,27 +438,27 @@ namespace makecode
                         {
                             // A new extended linear address record each time the upper half changes.
                             ext_addr = (apphex_addr >> 16) & 0xFFFF;
-                            sw1.WriteLine(":02000004" + string.Format("{0:X4}{1:X2}", ext_addr, (0x100 - (6 + (ext_addr >> 8) + (ext_addr & 0xff)) % 256) & 0xff));
+                            app_writer.WriteLine(":02000004" + string.Format("{0:X4}{1:X2}", ext_addr, (0x100 - (6 + (ext_addr >> 8) + (ext_addr & 0xff)) % 256) & 0xff));
                         }
-                        string str1 = ":10" + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
+                        string record = ":10" + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
                         sum = 0;
                         for (int n = 0; n < 16; n++)
                         {
-                            sum = sum + bz[m * 16 + n];
-                            str1 = str1 + string.Format("{0:X2}", bz[m * 16 + n]);
+                            sum = sum + app_image[m * 16 + n];
+                            record = record + string.Format("{0:X2}", app_image[m * 16 + n]);
                         }
                         byte[] addr = BitConverter.GetBytes(apphex_addr);
                         sum = sum + addr[0] + addr[1] + 0x10;
 
                         sum = 0x100 - sum % 256;
                         sum = sum & 0xff;
-                        str1 = str1 + string.Format("{0:X2}", Convert.ToByte(sum));
+                        record = record + string.Format("{0:X2}", Convert.ToByte(sum));
                         apphex_addr = apphex_addr + 16;
-                        sw1.WriteLine(str1);
+                        app_writer.WriteLine(record);
                     }
-                    sw1.Write(end_lab);
-                    sw1.Close();
-                    aa1.Close();
+                    app_writer.Write(end_lab);
+                    app_writer.Close();
+                    app_hex_out.Close();
 
 
 
@@ -467,66 +467,66 @@ namespace makecode
                 {
                     int sum = 0;
 
-                    string str1 = null;
-                    if (!(str4 == "" || str4 == null || str4 == string.Empty))
+                    string record = null;
+                    if (!(app_head_record == "" || app_head_record == null || app_head_record == string.Empty))
                     {
-                        sw1.WriteLine(str4);
+                        app_writer.WriteLine(app_head_record);
                     }
-                    // The final short record carries bz.Length % 16 bytes, continuing from the
+                    // The final short record carries app_image.Length % 16 bytes, continuing from the
                     // running address.
-                    for (int m1 = (bz.Length / 16) + 1, m = 0; m < m1; m++)
+                    for (int m1 = (app_image.Length / 16) + 1, m = 0; m < m1; m++)
                     {
                         if (((apphex_addr >> 16) & 0xFFFF) != ext_addr)
                         {
                             // A new extended linear address record each time the upper half changes.
                             ext_addr = (apphex_addr >> 16) & 0xFFFF;
-                            sw1.WriteLine(":02000004" + string.Format("{0:X4}{1:X2}", ext_addr, (0x100 - (6 + (ext_addr >> 8) + (ext_addr & 0xff)) % 256) & 0xff));
+                            app_writer.WriteLine(":02000004" + string.Format("{0:X4}{1:X2}", ext_addr, (0x100 - (6 + (ext_addr >> 8) + (ext_addr & 0xff)) % 256) & 0xff));
                         }
                         if (m < m1 - 1)
                         {
                             sum = 0;
-                            str1 = ":10" + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
+                            record = ":10" + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
                             for (int n = 0; n < 16; n++)
                             {
-                                sum = sum + bz[m * 16 + n];
-                                str1 = str1 + string.Format("{0:X2}", bz[m * 16 + n]);
+                                sum = sum + app_image[m * 16 + n];
+                                record = record + string.Format("{0:X2}", app_image[m * 16 + n]);
                             }
-                            byte[] tt = BitConverter.GetBytes(apphex_addr);
-                            sum = sum + tt[0] + tt[1] + 0x10;
+                            byte[] addr = BitConverter.GetBytes(apphex_addr);
+                            sum = sum + addr[0] + addr[1] + 0x10;
                             sum = 0x100 - sum % 256;
                             sum = sum & 0xff;
-                            str1 = str1 + string.Format("{0:X2}", Convert.ToByte(sum));
+                            record = record + string.Format("{0:X2}", Convert.ToByte(sum));
                             apphex_addr = apphex_addr + 16;
                         }
                         else
                         {
                             sum = 0;
-                            str1 = ":" + string.Format("{0:X2}", bz.Length % 16) + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
-                            for (int n = 0; n < bz.Length % 16; n++)
+                            record = ":" + string.Format("{0:X2}", app_image.Length % 16) + string.Format("{0:X4}", apphex_addr & 0xFFFF) + "00";
+                            for (int n = 0; n < app_image.Length % 16; n++)
                             {
-                                sum = sum + bz[m * 16 + n];
-                                str1 = str1 + string.Format("{0:X2}", bz[m * 16 + n]);
+                                sum = sum + app_image[m * 16 + n];
+                                record = record + string.Format("{0:X2}", app_image[m * 16 + n]);
                             }
-                            byte[] tt = BitConverter.GetBytes(apphex_addr);
-                            sum = sum + Convert.ToInt32(tt[0] + tt[1] + (bz.Length % 16));
+                            byte[] addr = BitConverter.GetBytes(apphex_addr);
+                            sum = sum + Convert.ToInt32(addr[0] + addr[1] + (app_image.Length % 16));
                             sum = 0x100 - sum % 256;
                             sum = sum & 0xff;
-                            str1 = str1 + string.Format("{0:X2}", Convert.ToByte(sum));
+                            record = record + string.Format("{0:X2}", Convert.ToByte(sum));
                             // Ends the loop after the short record.
-                            m = m + ((bz.Length) % 16);
-                            apphex_addr = apphex_addr + (bz.Length % 16);
+                            m = m + ((app_image.Length) % 16);
+                            apphex_addr = apphex_addr + (app_image.Length % 16);
                         }
 
-                        sw1.WriteLine(str1);
+                        app_writer.WriteLine(record);
                     }
-                    sw1.Write(end_lab);
-                    sw1.Close();
-                    aa1.Close();
-                    aa2.Close();
+                    app_writer.Write(end_lab);
+                    app_writer.Close();
+                    app_hex_out.Close();
+                    app_hex_in.Close();
                 }
 
                 // This is the same padded, CRC-stamped buffer that was written as HEX.
-                write2File(path6, bz);
+                write2File(app_bin_path, app_image);
                 return true;
             }
 
