@@ -417,7 +417,7 @@ namespace makecode
                 {
                     // The CRC includes the 0xFF padding, so it depends on MAIN_CODE_LENGTH, not
                     // only on the data bytes.
-                    byte[] crc32 = BitConverter.GetBytes(crc32cal(app_image, Convert.ToUInt32(CHIP_CFG.MAIN_CODE_LENGTH - 4)));
+                    byte[] crc32 = BitConverter.GetBytes(crc32cal(app_image, CHIP_CFG.MAIN_CODE_LENGTH - 4));
                     for (int z = 0; z < 4; z++)
                     {
                         // The CRC is stored little-endian in the last 4 bytes of the padded image.
@@ -508,7 +508,7 @@ namespace makecode
                                 record = record + string.Format("{0:X2}", app_image[m * 16 + n]);
                             }
                             byte[] addr = BitConverter.GetBytes(apphex_addr);
-                            sum = sum + Convert.ToInt32(addr[0] + addr[1] + (app_image.Length % 16));
+                            sum = sum + addr[0] + addr[1] + (app_image.Length % 16);
                             sum = 0x100 - sum % 256;
                             sum = sum & 0xff;
                             record = record + string.Format("{0:X2}", Convert.ToByte(sum));
@@ -591,16 +591,16 @@ namespace makecode
             string app_name = "Project.hex";
             string boot_name = "Boot.hex";
             // Every setting comes from this file. Without it nothing is generated.
-            if (!File.Exists(System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini")) {
+            if (!File.Exists(current_path + "makecode.ini")) {
                 Console.WriteLine("找不到makecode.ini文件");
                 return;
             }
                 // Ini values are parsed as hexadecimal, so "10" means 16.
-                CHIP_CFG.DFT_TEST_MODE_LOCK = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG0", "DFT_TEST_MODE_LOCK", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini")), 16);
+                CHIP_CFG.DFT_TEST_MODE_LOCK = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG0", "DFT_TEST_MODE_LOCK", null, current_path + "makecode.ini"), 16);
             // Fixed to 1 whatever the ini says. It lands in bit 30 of SYSCONFIG0.
             CHIP_CFG.SUPER_ERASE_MODE_LOCK = 1;
-            CHIP_CFG.CP_MODE_LOCK = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG0", "CP_MODE_LOCK", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini")), 16);
-            CHIP_CFG.CODE_PROTECT_DIS = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG0", "CODE_PROTECT_DIS", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini")), 16);
+            CHIP_CFG.CP_MODE_LOCK = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG0", "CP_MODE_LOCK", null, current_path + "makecode.ini"), 16);
+            CHIP_CFG.CODE_PROTECT_DIS = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG0", "CODE_PROTECT_DIS", null, current_path + "makecode.ini"), 16);
             // Fixed to 0, so BOOTLOADER_DIS below is always 1.
             CHIP_CFG.UPDATE_NVR0_2_FROM_MAIN = 0;
             if (CHIP_CFG.UPDATE_NVR0_2_FROM_MAIN == 1)
@@ -613,7 +613,7 @@ namespace makecode
             }
             CHIP_CFG.BOOTLOADER_BACKUP_DIS = 1;
 
-            CHIP_CFG.NVR_WRITE_PER = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG0", "NVR_WRITE_PER", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini")), 16);
+            CHIP_CFG.NVR_WRITE_PER = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG0", "NVR_WRITE_PER", null, current_path + "makecode.ini"), 16);
             // Packs SYSCONFIG0 as follows. Bits 0-7 hold NVR_WRITE_PER, bit 8 the backup disable,
             // bit 9 the bootloader disable and bit 10 the protect disable. 0x1FFFF800 forces bits
             // 11-28 to 1. Bits 29, 30 and 31 hold the three lock flags. Each flag must be 0 or 1,
@@ -623,30 +623,21 @@ namespace makecode
             uint chip_cfg0 = Convert.ToUInt32((CHIP_CFG.NVR_WRITE_PER | (CHIP_CFG.BOOTLOADER_BACKUP_DIS << 8) | (CHIP_CFG.BOOTLOADER_DIS <<9) | (CHIP_CFG.CODE_PROTECT_DIS<<10)
                 | 0x1FFFF800 | (CHIP_CFG.CP_MODE_LOCK << 29) | (CHIP_CFG.SUPER_ERASE_MODE_LOCK << 30) | (CHIP_CFG.DFT_TEST_MODE_LOCK << 31))&0xffffffff);
 
-            CHIP_CFG.MAIN_WRITE_PER0 = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG1", "MAIN_WRITE_PER0", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini"))), 16);
-            CHIP_CFG.MAIN_WRITE_PER1 = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG2", "MAIN_WRITE_PER1", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini"))), 16);
-            CHIP_CFG.SCONFIG3_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG3", "SCONFIG3_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini"))), 16);
-            CHIP_CFG.SCONFIG4_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG4", "SCONFIG4_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini"))), 16);
+            CHIP_CFG.MAIN_WRITE_PER0 = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG1", "MAIN_WRITE_PER0", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.MAIN_WRITE_PER1 = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG2", "MAIN_WRITE_PER1", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.SCONFIG3_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG3", "SCONFIG3_VAL", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.SCONFIG4_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG4", "SCONFIG4_VAL", null, current_path + "makecode.ini")), 16);
 
-            uint chip_cfg1 = CHIP_CFG.MAIN_WRITE_PER0;
-            uint chip_cfg2 = CHIP_CFG.MAIN_WRITE_PER1;
-            uint chip_cfg3 = CHIP_CFG.SCONFIG3_VAL;
-            uint chip_cfg4 = CHIP_CFG.SCONFIG4_VAL;
-
-            CHIP_CFG.MAIN_CODE_CHECK_EN = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG5", "MAIN_CODE_CHECK_EN", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini")), 16);
-            CHIP_CFG.MAIN_CODE_LENGTH = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG5", "MAIN_CODE_LENGTH", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini"))), 16);
+            CHIP_CFG.MAIN_CODE_CHECK_EN = Convert.ToByte(OperateIniFile.ReadIniData("SYSCONFIG5", "MAIN_CODE_CHECK_EN", null, current_path + "makecode.ini"), 16);
+            CHIP_CFG.MAIN_CODE_LENGTH = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG5", "MAIN_CODE_LENGTH", null, current_path + "makecode.ini")), 16);
             // Bit 31 holds the CRC-check enable and the low bits hold the length in 4-byte words.
             // For example, length 0x8000 with checking on gives 0x80000000 | 0x2000 = 0x80002000.
             uint chip_cfg5 = Convert.ToUInt32(((CHIP_CFG.MAIN_CODE_CHECK_EN << 31) | (CHIP_CFG.MAIN_CODE_LENGTH / 4)) & 0xffffffff);
-            CHIP_CFG.SCONFIG6_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG6", "SCONFIG6_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini"))), 16);
-            CHIP_CFG.SCONFIG7_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG7", "SCONFIG7_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini"))), 16);
+            CHIP_CFG.SCONFIG6_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG6", "SCONFIG6_VAL", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.SCONFIG7_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("SYSCONFIG7", "SCONFIG7_VAL", null, current_path + "makecode.ini")), 16);
 
-
-            uint chip_cfg6 = CHIP_CFG.SCONFIG6_VAL;
-            uint chip_cfg7 = CHIP_CFG.SCONFIG7_VAL;
-
-            CHIP_CFG.SWD_EN = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "SWD_EN", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini")), 16);
-            CHIP_CFG.MCLR_EN = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "MCLR_EN", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini")), 16);
+            CHIP_CFG.SWD_EN = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "SWD_EN", null, current_path + "makecode.ini"), 16);
+            CHIP_CFG.MCLR_EN = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "MCLR_EN", null, current_path + "makecode.ini"), 16);
             // The stored bit is the inverse of the ini value. Ini 0 stores 1, and any nonzero
             // value stores 0.
             if (CHIP_CFG.MCLR_EN == 0)
@@ -658,8 +649,7 @@ namespace makecode
                 CHIP_CFG.MCLR_EN = 0;
             }
 
-            
-            CHIP_CFG.SWD_CLK_PULLUP = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "SWD_CLK_PULLUP", null, (System.AppDomain.CurrentDomain.BaseDirectory  + "\\makecode.ini")), 16);
+            CHIP_CFG.SWD_CLK_PULLUP = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "SWD_CLK_PULLUP", null, current_path + "makecode.ini"), 16);
             // This becomes a two-bit field at bits 9-10. Bit 10 is always 1, and bit 9 follows
             // whether the ini value is nonzero.
             if (CHIP_CFG.SWD_CLK_PULLUP == 0)
@@ -671,8 +661,8 @@ namespace makecode
                 CHIP_CFG.SWD_CLK_PULLUP = 3;
             }
 
-            CHIP_CFG.SWD_MAP = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "SWD_MAP", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini")), 16);
-            CHIP_CFG.UART_SINGLE_PIN_UPDATE_MAP = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "UART_SINGLE_PIN_UPDATE_MAP", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini")), 16);
+            CHIP_CFG.SWD_MAP = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "SWD_MAP", null, current_path + "makecode.ini"), 16);
+            CHIP_CFG.UART_SINGLE_PIN_UPDATE_MAP = Convert.ToByte(OperateIniFile.ReadIniData("FUNCONFIG0", "UART_SINGLE_PIN_UPDATE_MAP", null, current_path + "makecode.ini"), 16);
 
             // Bits 15-31, 13, 11 and 6-7 are always set. Bit 14 is SWD_EN, bit 12 the inverted
             // MCLR flag, bits 9-10 the pull-up pair, bit 8 SWD_MAP and the low bits
@@ -680,38 +670,30 @@ namespace makecode
             // overwrite the fixed bits.
             uint chip_cfg8 = Convert.ToUInt32(((0x1FFFF << 15) | (CHIP_CFG.SWD_EN << 14) | (1 << 13) | (CHIP_CFG.MCLR_EN << 12) | (1 << 11) | (CHIP_CFG.SWD_CLK_PULLUP << 9) | (CHIP_CFG.SWD_MAP << 8) | (0x03 << 6) | (CHIP_CFG.UART_SINGLE_PIN_UPDATE_MAP))&0xffffffff);
 
-            CHIP_CFG.FCONFIG1_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG1", "FCONFIG1_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini"))), 16);
-            CHIP_CFG.FCONFIG2_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG2", "FCONFIG2_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini"))), 16);
-            CHIP_CFG.FCONFIG3_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG3", "FCONFIG3_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini"))), 16);
-            CHIP_CFG.FCONFIG4_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG4", "FCONFIG4_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini"))), 16);
-            CHIP_CFG.FCONFIG5_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG5", "FCONFIG5_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini"))), 16);
-            CHIP_CFG.FCONFIG6_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG6", "FCONFIG6_VAL", null, (System.AppDomain.CurrentDomain.BaseDirectory + "\\makecode.ini"))), 16);
-
-            uint chip_cfg9 = CHIP_CFG.FCONFIG1_VAL;
-            uint chip_cfg10 = CHIP_CFG.FCONFIG2_VAL;
-            uint chip_cfg11 = CHIP_CFG.FCONFIG3_VAL;
-            uint chip_cfg12 = CHIP_CFG.FCONFIG4_VAL;
-            uint chip_cfg13 = CHIP_CFG.FCONFIG5_VAL;
-            uint chip_cfg14 = CHIP_CFG.FCONFIG6_VAL;
-            
+            CHIP_CFG.FCONFIG1_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG1", "FCONFIG1_VAL", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.FCONFIG2_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG2", "FCONFIG2_VAL", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.FCONFIG3_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG3", "FCONFIG3_VAL", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.FCONFIG4_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG4", "FCONFIG4_VAL", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.FCONFIG5_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG5", "FCONFIG5_VAL", null, current_path + "makecode.ini")), 16);
+            CHIP_CFG.FCONFIG6_VAL = Convert.ToUInt32((OperateIniFile.ReadIniData("FUNCONFIG6", "FCONFIG6_VAL", null, current_path + "makecode.ini")), 16);
 
             // Word n goes to offset 4*n. BitConverter uses machine byte order, which is
             // little-endian on x86.
             memcpy(sixty_four_betys, chip_cfg0, 0);
-            memcpy(sixty_four_betys, chip_cfg1, 4);
-            memcpy(sixty_four_betys, chip_cfg2, 8);
-            memcpy(sixty_four_betys, chip_cfg3, 12);
-            memcpy(sixty_four_betys, chip_cfg4, 16);
+            memcpy(sixty_four_betys, CHIP_CFG.MAIN_WRITE_PER0, 4);
+            memcpy(sixty_four_betys, CHIP_CFG.MAIN_WRITE_PER1, 8);
+            memcpy(sixty_four_betys, CHIP_CFG.SCONFIG3_VAL, 12);
+            memcpy(sixty_four_betys, CHIP_CFG.SCONFIG4_VAL, 16);
             memcpy(sixty_four_betys, chip_cfg5, 20);
-            memcpy(sixty_four_betys, chip_cfg6, 24);
-            memcpy(sixty_four_betys, chip_cfg7, 28);
+            memcpy(sixty_four_betys, CHIP_CFG.SCONFIG6_VAL, 24);
+            memcpy(sixty_four_betys, CHIP_CFG.SCONFIG7_VAL, 28);
             memcpy(sixty_four_betys, chip_cfg8, 32);
-            memcpy(sixty_four_betys, chip_cfg9, 36);
-            memcpy(sixty_four_betys, chip_cfg10, 40);
-            memcpy(sixty_four_betys, chip_cfg11, 44);
-            memcpy(sixty_four_betys, chip_cfg12, 48);
-            memcpy(sixty_four_betys, chip_cfg13, 52);
-            memcpy(sixty_four_betys, chip_cfg14, 56);
+            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG1_VAL, 36);
+            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG2_VAL, 40);
+            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG3_VAL, 44);
+            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG4_VAL, 48);
+            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG5_VAL, 52);
+            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG6_VAL, 56);
 
             // The CRC covers bytes 0-59 and is stored at 60-63, which seals the block. All fifteen
             // words must be copied in before this line.
