@@ -673,9 +673,9 @@ namespace makecode
             int combin_nvr_usr_size_int = Convert.ToInt32(combin_nvr_usr_size_string,16);
             
             
-            // Only ID 0x1001 selects the JSH300X programmer type, whose value is 0. The "0 ==
-            // in_chip_type" tests below depend on that. Both TS32FX and JSH300X use 0x1001.
-            if(0x1001 == combin_chip_id_int)
+            // Only ID 0x1001 selects the JSH300X programmer type; the other IDs keep JS32L0XX.
+            // Both TS32FX and JSH300X use 0x1001.
+            if((int)TYPE_ENUM_CHIP_ID.CHIP_ID_JSH300X == combin_chip_id_int)
             {
                 in_chip_type = TYPE_ENUM_PROGRAMMER_CHIP_TYPE.PROGRAMMER_CHIP_TYPE_JSH300X;
 
@@ -725,71 +725,71 @@ namespace makecode
                 return;
             }
 
-            System.IO.FileStream fs1 = new System.IO.FileStream(combin_nvr_bin_path, System.IO.FileMode.Open);
+            System.IO.FileStream nvr_fs = new System.IO.FileStream(combin_nvr_bin_path, System.IO.FileMode.Open);
 
             // The configuration image must be exactly the size given in argument 3, which is read
             // as hex. Because of this the size written at 14..15 matches the argument.
-            if(combin_nvr_usr_size_int != fs1.Length)
+            if(combin_nvr_usr_size_int != nvr_fs.Length)
             {
                 Console.WriteLine("参数5文件长度错误");
                 return;
             }
-            FileStream fs2 = new FileStream(combin_main_bin_path, FileMode.Open);
+            FileStream main_fs = new FileStream(combin_main_bin_path, FileMode.Open);
             // CreateNew fails if the output already exists, which is why it is deleted above.
-            System.IO.FileStream fs3 = new System.IO.FileStream(combin_out_bin_path, System.IO.FileMode.CreateNew);
+            System.IO.FileStream out_fs = new System.IO.FileStream(combin_out_bin_path, System.IO.FileMode.CreateNew);
 
-            byte[] bt = new byte[16];
+            byte[] header = new byte[16];
             for (short i = 0; i < 16; i++)
             {
-                bt[i] = 0xFF;
+                header[i] = 0xFF;
             }
             // Header layout, 16 bytes: chip type text from byte 0, pin count right after it, chip
             // ID big-endian at 12..13, and configuration size big-endian at 14..15. Every other
-            // byte stays 0xFF. For example, ID 0x2000 gives bt[12]=0x20 and bt[13]=0x00.
-            bt[12] = Convert.ToByte((combin_chip_id_int >> 8) & 0x00ff);
-            bt[13] = Convert.ToByte(combin_chip_id_int & 0x00ff);
-            bt[14] = Convert.ToByte((fs1.Length >> 8) & 0x00ff);
-            bt[15] = Convert.ToByte(fs1.Length & 0x00ff);
-            byte[] chipbytes_tmp = System.Text.Encoding.UTF8.GetBytes(combin_chip_type);
-            int chip_type_num = chipbytes_tmp.Length;
+            // byte stays 0xFF. For example, ID 0x2000 gives header[12]=0x20 and header[13]=0x00.
+            header[12] = Convert.ToByte((combin_chip_id_int >> 8) & 0x00ff);
+            header[13] = Convert.ToByte(combin_chip_id_int & 0x00ff);
+            header[14] = Convert.ToByte((nvr_fs.Length >> 8) & 0x00ff);
+            header[15] = Convert.ToByte(nvr_fs.Length & 0x00ff);
+            byte[] chip_type_bytes = System.Text.Encoding.UTF8.GetBytes(combin_chip_type);
+            int chip_type_len = chip_type_bytes.Length;
             // The 10-byte limit keeps the pin byte at index 10 or lower, clear of the ID at 12.
             // The character-count check earlier does not cover multi-byte UTF-8 text, which this
             // check does.
-            if (chip_type_num > 10)
+            if (chip_type_len > 10)
             {
                 Console.WriteLine("参数1芯片类型长度大于10");
                 return;
             }
             
-            System.Array.Copy(chipbytes_tmp, 0, bt, 0, chip_type_num);
-            bt[chip_type_num] = Convert.ToByte(combin_chip_pin_num);
+            System.Array.Copy(chip_type_bytes, 0, header, 0, chip_type_len);
+            header[chip_type_len] = Convert.ToByte(combin_chip_pin_num);
             // The whole header, 0xFF fillers included, is masked with 0x9A. Unmasked 0x20,0x00
             // becomes 0xBA,0x9A, and each filler becomes 0x65.
             for (short i = 0; i < 16; i++)
             {
-                bt[i] ^= 0x9a;
+                header[i] ^= 0x9a;
             }
 
 
-            byte[] bytesSend = new byte[fs1.Length];
-            fs1.Seek(0, SeekOrigin.Begin);
-            fs1.Read(bytesSend, 0, (int)fs1.Length);
+            byte[] nvr_bytes = new byte[nvr_fs.Length];
+            nvr_fs.Seek(0, SeekOrigin.Begin);
+            nvr_fs.Read(nvr_bytes, 0, (int)nvr_fs.Length);
 
-            byte[] bytesSend1 = new byte[fs2.Length];
-            fs2.Seek(0, SeekOrigin.Begin);
-            fs2.Read(bytesSend1, 0, (int)fs2.Length);
+            byte[] main_bytes = new byte[main_fs.Length];
+            main_fs.Seek(0, SeekOrigin.Begin);
+            main_fs.Read(main_bytes, 0, (int)main_fs.Length);
 
-            if(0 == in_chip_type)
+            if(TYPE_ENUM_PROGRAMMER_CHIP_TYPE.PROGRAMMER_CHIP_TYPE_JSH300X == in_chip_type)
             {
                 // This byte sits 48 bytes before the end of the main image, so the main image must
                 // be at least 48 bytes long. When it exceeds 26, the whole configuration-area
                 // image is replaced with 0xFF before it is written out and before the checksum is
                 // taken.
-                if (bytesSend1[fs2.Length - 64 + 16] > 26 )//HEX include jtage enable
+                if (main_bytes[main_fs.Length - 64 + 16] > 26 )//HEX include jtage enable
                 {
-                    for (short i = 0; i < fs1.Length; i++)//nvr0_3 is all_ff
+                    for (short i = 0; i < nvr_fs.Length; i++)//nvr0_3 is all_ff
                     {
-                        bytesSend[i] = 0xff;
+                        nvr_bytes[i] = 0xff;
                     }
                 }
                 
@@ -797,27 +797,27 @@ namespace makecode
 
             // Output order: the 16-byte header, then the configuration image at offset 16, then
             // the main image at 16 plus the configuration length.
-            fs3.Seek(0, System.IO.SeekOrigin.Begin);
-            fs3.Write(bt,0,16);
+            out_fs.Seek(0, System.IO.SeekOrigin.Begin);
+            out_fs.Write(header,0,16);
 
-            fs3.Seek(16, System.IO.SeekOrigin.Begin);
-            fs3.Write(bytesSend,0,(int)fs1.Length);     
+            out_fs.Seek(16, System.IO.SeekOrigin.Begin);
+            out_fs.Write(nvr_bytes,0,(int)nvr_fs.Length);     
             
-            fs3.Seek(16+fs1.Length, System.IO.SeekOrigin.Begin);
-            fs3.Write(bytesSend1, 0, (int)fs2.Length);
+            out_fs.Seek(16+nvr_fs.Length, System.IO.SeekOrigin.Begin);
+            out_fs.Write(main_bytes, 0, (int)main_fs.Length);
 
 
 
             uint crc32_check = 0;
 
-            uint crc32_value = CRC32(bytesSend, 0, (uint)fs1.Length, uint.MaxValue);
-            if(0==in_chip_type)
+            uint crc32_value = CRC32(nvr_bytes, 0, (uint)nvr_fs.Length, uint.MaxValue);
+            if(TYPE_ENUM_PROGRAMMER_CHIP_TYPE.PROGRAMMER_CHIP_TYPE_JSH300X == in_chip_type)
             {
                 // The checksum is chained across both images. CRC32 returns the complement of its
                 // register, so ~crc32_value hands the raw register on to the next buffer. For this
                 // chip type the last 32 bytes of the main image are left out, which keeps the
                 // checksum slot written below out of its own input.
-                crc32_value = CRC32(bytesSend1, 0, (uint)fs2.Length - (uint)32, ~crc32_value);
+                crc32_value = CRC32(main_bytes, 0, (uint)main_fs.Length - 32, ~crc32_value);
                 crc32_check = crc32_value;
                 
                 
@@ -825,13 +825,13 @@ namespace makecode
                 // bytes of the output. This overwrites the tail of the main image already written
                 // there. For example, a check value of 0x0000ABCD is stored as 0x1234D3B5, written
                 // as B5 D3 34 12.
-                fs3.Seek(16 + fs1.Length + fs2.Length-4, System.IO.SeekOrigin.Begin);
+                out_fs.Seek(16 + nvr_fs.Length + main_fs.Length-4, System.IO.SeekOrigin.Begin);
                 crc32_value = crc32_value ^ 0x12345678;
-                byte[] buff = new byte[4];
+                byte[] crc_bytes = new byte[4];
                 for(int i=0; i<4; i++) {
-                    buff[i] = (byte)((crc32_value>>(i*8)) & 0x000000ff);
+                    crc_bytes[i] = (byte)((crc32_value>>(i*8)) & 0x000000ff);
                 }
-                fs3.Write(buff,0,4);
+                out_fs.Write(crc_bytes,0,4);
             // Only the JSH300X path prints this warning, when the upper 16 bits of the unmasked
             // value are 0xEDCB.
             if((crc32_check&0xffff0000) == 0xedcb0000)
@@ -843,25 +843,25 @@ namespace makecode
                                    Console.WriteLine("crc_value(TELBENIA-Link)：{0:X8}", crc32_check);
                         }
             }
-            else if(7 == combin_chip_id_int)
+            else if((int)TYPE_ENUM_CHIP_ID.CHIP_ID_JS32T031 == combin_chip_id_int)
             {
                            // Chip IDs 7 and 4 chain the checksum over the whole main image and
                            // only print it. No checksum is written into the file for them. Other
                            // IDs print nothing.
-                           crc32_value = CRC32(bytesSend1, 0, (uint)fs2.Length, ~crc32_value);
+                           crc32_value = CRC32(main_bytes, 0, (uint)main_fs.Length, ~crc32_value);
                            crc32_check = crc32_value;
                            Console.WriteLine("crc_value(TELBENIA-Link)：{0:X8}", crc32_check);
             }
-            else if(4 == combin_chip_id_int)
+            else if((int)TYPE_ENUM_CHIP_ID.CHIP_ID_JS32T030 == combin_chip_id_int)
             {    
-                           crc32_value = CRC32(bytesSend1, 0, (uint)fs2.Length, ~crc32_value);
+                           crc32_value = CRC32(main_bytes, 0, (uint)main_fs.Length, ~crc32_value);
                            crc32_check = crc32_value;
                            Console.WriteLine("crc_value(TELBENIA-Link)：{0:X8}", crc32_check);
             
             }
-            fs3.Close();
-            fs2.Close();
-            fs1.Close();
+            out_fs.Close();
+            main_fs.Close();
+            nvr_fs.Close();
             Console.WriteLine("File merge succeeded");
         }
     }
