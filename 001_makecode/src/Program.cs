@@ -42,7 +42,7 @@ namespace makecode
 
         //hex文件->bin文件
         /// <param name="fileName">nvr区主体程序Hex文件路径</param>
-        /// <param name="appfileName">app3</param>
+        /// <param name="appfileName">app程序Hex文件路径，为空时只生成配置区文件</param>
         public static bool ReadHexFile(string fileName, string appfileName)
         {
             bool in_appfileName_enable = true;
@@ -111,16 +111,16 @@ namespace makecode
                 string hex_data = "";
                 
 
-                byte[] bt = new byte[64];
+                byte[] cfg_block = new byte[64];
 
                 for (int i = 0; i<64;i++)
                 {
-                    bt[i] = sixty_four_betys[i];
+                    cfg_block[i] = sixty_four_betys[i];
                 }
 
-                if (bt.Length % 16 == 0)
+                if (cfg_block.Length % 16 == 0)
                 {
-                    int count = bt.Length /16;
+                    int count = cfg_block.Length /16;
                     int write_sum = 0;
 
                     for (int j = 0; j < count; j++)
@@ -133,9 +133,9 @@ namespace makecode
                         write_sum = 0;
                         for (int i = 0; i < 16; i++)
                         {
-                            write_sum += bt[j*16+i];
-                            strLine += bt[j * 16 + i].ToString("X2");
-                            hex_data += bt[j * 16 + i].ToString("X2");
+                            write_sum += cfg_block[j*16+i];
+                            strLine += cfg_block[j * 16 + i].ToString("X2");
+                            hex_data += cfg_block[j * 16 + i].ToString("X2");
                         }
                         // Only the low two bytes of the little-endian int are summed, because a
                         // record address is 16-bit.
@@ -165,7 +165,7 @@ namespace makecode
                 {
                     int write_sum = 0;
                     string write_string = "";
-                    int loop_cnt = bt.Length / 16 +1;
+                    int loop_cnt = cfg_block.Length / 16 +1;
                     for (int k = 0; k < loop_cnt; k++)
                     {
                         if(k < (loop_cnt-1))
@@ -174,8 +174,8 @@ namespace makecode
                             write_string = (":10") + hex_addr.ToString("X4") + "00";
                             for (int i = 0; i < 16; i++)
                             {
-                                write_sum += bt[k * 16 + i];
-                                write_string += bt[k * 16 + i].ToString("X2");
+                                write_sum += cfg_block[k * 16 + i];
+                                write_string += cfg_block[k * 16 + i].ToString("X2");
                             }
                             byte[] b2 = BitConverter.GetBytes(hex_addr);//int -> byte[2]
                             write_sum += (b2[0] + b2[1] + 16);
@@ -187,19 +187,19 @@ namespace makecode
                         else
                         {
                             write_sum = 0;
-                            write_string = (":") + (bt.Length % 16).ToString("X2") + hex_addr.ToString("X4") + "00";
-                            for (int i = 0; i < (bt.Length % 16); i++)
+                            write_string = (":") + (cfg_block.Length % 16).ToString("X2") + hex_addr.ToString("X4") + "00";
+                            for (int i = 0; i < (cfg_block.Length % 16); i++)
                             {
-                                write_sum += bt[k * 16 + i];
-                                write_string += bt[k * 16 + i].ToString("X2");
+                                write_sum += cfg_block[k * 16 + i];
+                                write_string += cfg_block[k * 16 + i].ToString("X2");
                             }
                             byte[] b2 = BitConverter.GetBytes(hex_addr);//int -> byte[2]
-                            write_sum += Convert.ToByte(b2[0] + b2[1] + (bt.Length % 16));
+                            write_sum += Convert.ToByte(b2[0] + b2[1] + (cfg_block.Length % 16));
                             write_sum = 0x100 - (write_sum % 0x100);
                             write_sum = (write_sum & 0x000000ff);
                             write_string += Convert.ToByte(write_sum).ToString("X2");
-                            k += (bt.Length % 16);
-                            hex_addr += (bt.Length % 16);
+                            k += (cfg_block.Length % 16);
+                            hex_addr += (cfg_block.Length % 16);
                         }
 
                         sw.WriteLine(write_string);
@@ -212,7 +212,7 @@ namespace makecode
                 }
 
                 
-                write2File(pathBin, bt);
+                write2File(pathBin, cfg_block);
             }
             if(!in_appfileName_enable)
             {
@@ -281,16 +281,15 @@ namespace makecode
                         }
                         
                         apphex_addr = Convert.ToInt32(strLine.Substring(3, 4), 16);
-                        int apphex_delt = Convert.ToInt32(strLine.Substring(1, 2), 16);
+                        int record_len = Convert.ToInt32(strLine.Substring(1, 2), 16);
                         if(apphex_addr > app_hex_addr2)
                         {
                             app_hex_addr2 = apphex_addr;
-                            apphex_addr = app_hex_addr2; 
                         }
-                        app_hex_len +=  apphex_delt;
+                        app_hex_len +=  record_len;
                         // Drops the 9-character prefix and the 2 checksum digits at the end.
                         hex_data = strLine.Substring(9, strLine.Length - 9 - 1-1);
-                        for (int i = 0; i < apphex_delt * 2; i++)
+                        for (int i = 0; i < record_len * 2; i++)
                         {
                             data_src[apphex_addr * 2 + i] = (byte)(hex_data[i]);
                         }     
@@ -333,9 +332,9 @@ namespace makecode
                  {
                      // CRC-16 with init 0xFFFF and reflected polynomial 0xA001 runs over all but
                      // the last 2 bytes. Those 2 bytes then hold the result high byte first.
-                     byte[] in_crc_tmp_buf = BitConverter.GetBytes(crc16(in_databuf, 0,Convert.ToUInt32((Program.CHIP_CFG.MAIN_CODE_LENGTH_H << 8 | Program.CHIP_CFG.MAIN_CODE_LENGTH_L)-2)));
-                     in_databuf[(Program.CHIP_CFG.MAIN_CODE_LENGTH_H << 8 | Program.CHIP_CFG.MAIN_CODE_LENGTH_L)-2] = in_crc_tmp_buf[1];
-                     in_databuf[(Program.CHIP_CFG.MAIN_CODE_LENGTH_H << 8 | Program.CHIP_CFG.MAIN_CODE_LENGTH_L)-1] = in_crc_tmp_buf[0];
+                     byte[] in_crc_tmp_buf = BitConverter.GetBytes(crc16(in_databuf, 0,Convert.ToUInt32(in_databuf.Length - 2)));
+                     in_databuf[in_databuf.Length - 2] = in_crc_tmp_buf[1];
+                     in_databuf[in_databuf.Length - 1] = in_crc_tmp_buf[0];
                      
     
                        
@@ -413,7 +412,7 @@ namespace makecode
 					                    hex_write_tmp += in_databuf[j * 16 + i].ToString("X2");
 					                }
 					                byte[] b2 = BitConverter.GetBytes(apphex_addr);//int -> byte[2]
-					                write_sum1 += Convert.ToInt32(b2[0] + b2[1] + (in_databuf.Length % 16));
+					                write_sum1 += b2[0] + b2[1] + (in_databuf.Length % 16);
 					                write_sum1 = 0x100 - (write_sum1 % 0x100);
 					                write_sum1 = (write_sum1 & 0x000000ff);
 					                hex_write_tmp += Convert.ToByte(write_sum1).ToString("X2");
