@@ -19,7 +19,7 @@ namespace makecode
         public static string head_lab = ":020000040000FA";
         public static int apphex_len = 0;
         public static int apphex_addr = 0;
-        public static byte[] sixty_four_betys = new byte[64];
+        public static byte[] sixty_four_bytes = new byte[64];
 
         public enum TYPE_ENUM_CHIP_ID
         {
@@ -115,7 +115,7 @@ namespace makecode
 
                 for (int i = 0; i<64;i++)
                 {
-                    cfg_block[i] = sixty_four_betys[i];
+                    cfg_block[i] = sixty_four_bytes[i];
                 }
 
                 if (cfg_block.Length % 16 == 0)
@@ -498,15 +498,15 @@ namespace makecode
         }
 
         /// <summary>
-        /// Writes src little-endian into dir[offset..offset+3]. dir must have 4 bytes of room from
+        /// Writes src little-endian into dst[offset..offset+3]. dst must have 4 bytes of room from
         /// offset.
         /// </summary>
-        private static void  memcpy(byte[] dir, uint src, int offset)
+        private static void  memcpy(byte[] dst, uint src, int offset)
         {
             byte[] buff = BitConverter.GetBytes(src);
             for(int i=0; i<4; i++)
             {
-                dir[offset + i] = buff[i];
+                dst[offset + i] = buff[i];
             }
         }
 
@@ -614,8 +614,8 @@ namespace makecode
                 if (File.Exists(iniFilePath))
                 {
                    
-                    long OpStation = WritePrivateProfileString(Section, Key, Value, iniFilePath);
-                    if (OpStation == 0)
+                    int result = WritePrivateProfileString(Section, Key, Value, iniFilePath);
+                    if (result == 0)
                     {
                         return false;
                     }

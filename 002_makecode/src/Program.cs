@@ -20,7 +20,7 @@ namespace makecode
         /// The 64-byte config block: fifteen 32-bit words followed by their CRC. It must be fully
         /// built before ReadHexFile copies it into the image.
         /// </summary>
-        public static byte[] sixty_four_betys = new byte[64];
+        public static byte[] sixty_four_bytes = new byte[64];
         /// <summary>
         /// Holds the settings read in Main. Because it is static, the values are shared with
         /// ReadHexFile, which reads CODE_PROTECT_DIS, MAIN_CODE_CHECK_EN, MAIN_CODE_LENGTH and
@@ -106,8 +106,8 @@ namespace makecode
             {
                 if (File.Exists(iniFilePath))
                 {
-                    long OpStation = WritePrivateProfileString(Section, Key, Value, iniFilePath);
-                    if (OpStation == 0)
+                    int result = WritePrivateProfileString(Section, Key, Value, iniFilePath);
+                    if (result == 0)
                     {
                         return false;
                     }
@@ -190,7 +190,7 @@ namespace makecode
             }
             for (int jj = 0; jj < 64; jj++)
             {
-                cfg_image[cfg_image_len - 64 + jj] = sixty_four_betys[jj];
+                cfg_image[cfg_image_len - 64 + jj] = sixty_four_bytes[jj];
             }
             if (cfg_image.Length % 16 == 0)
             {
@@ -574,15 +574,15 @@ namespace makecode
         }
       
         /// <summary>
-        /// Copies src as 4 bytes in machine order to dir[offset..offset+3]. dir must have room for
+        /// Copies src as 4 bytes in machine order to dst[offset..offset+3]. dst must have room for
         /// offset + 4 bytes.
         /// </summary>
-        static void memcpy(byte[] dir,uint src,int offset)
+        static void memcpy(byte[] dst,uint src,int offset)
         {
             byte[] byte_tmp = BitConverter.GetBytes(src);
             for(int k= 0;k<4;k++)
             {
-                dir[offset + k] = byte_tmp[k];
+                dst[offset + k] = byte_tmp[k];
             }
         }
         static void Main(string[] args)
@@ -679,26 +679,26 @@ namespace makecode
 
             // Word n goes to offset 4*n. BitConverter uses machine byte order, which is
             // little-endian on x86.
-            memcpy(sixty_four_betys, chip_cfg0, 0);
-            memcpy(sixty_four_betys, CHIP_CFG.MAIN_WRITE_PER0, 4);
-            memcpy(sixty_four_betys, CHIP_CFG.MAIN_WRITE_PER1, 8);
-            memcpy(sixty_four_betys, CHIP_CFG.SCONFIG3_VAL, 12);
-            memcpy(sixty_four_betys, CHIP_CFG.SCONFIG4_VAL, 16);
-            memcpy(sixty_four_betys, chip_cfg5, 20);
-            memcpy(sixty_four_betys, CHIP_CFG.SCONFIG6_VAL, 24);
-            memcpy(sixty_four_betys, CHIP_CFG.SCONFIG7_VAL, 28);
-            memcpy(sixty_four_betys, chip_cfg8, 32);
-            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG1_VAL, 36);
-            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG2_VAL, 40);
-            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG3_VAL, 44);
-            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG4_VAL, 48);
-            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG5_VAL, 52);
-            memcpy(sixty_four_betys, CHIP_CFG.FCONFIG6_VAL, 56);
+            memcpy(sixty_four_bytes, chip_cfg0, 0);
+            memcpy(sixty_four_bytes, CHIP_CFG.MAIN_WRITE_PER0, 4);
+            memcpy(sixty_four_bytes, CHIP_CFG.MAIN_WRITE_PER1, 8);
+            memcpy(sixty_four_bytes, CHIP_CFG.SCONFIG3_VAL, 12);
+            memcpy(sixty_four_bytes, CHIP_CFG.SCONFIG4_VAL, 16);
+            memcpy(sixty_four_bytes, chip_cfg5, 20);
+            memcpy(sixty_four_bytes, CHIP_CFG.SCONFIG6_VAL, 24);
+            memcpy(sixty_four_bytes, CHIP_CFG.SCONFIG7_VAL, 28);
+            memcpy(sixty_four_bytes, chip_cfg8, 32);
+            memcpy(sixty_four_bytes, CHIP_CFG.FCONFIG1_VAL, 36);
+            memcpy(sixty_four_bytes, CHIP_CFG.FCONFIG2_VAL, 40);
+            memcpy(sixty_four_bytes, CHIP_CFG.FCONFIG3_VAL, 44);
+            memcpy(sixty_four_bytes, CHIP_CFG.FCONFIG4_VAL, 48);
+            memcpy(sixty_four_bytes, CHIP_CFG.FCONFIG5_VAL, 52);
+            memcpy(sixty_four_bytes, CHIP_CFG.FCONFIG6_VAL, 56);
 
             // The CRC covers bytes 0-59 and is stored at 60-63, which seals the block. All fifteen
             // words must be copied in before this line.
-            uint chip_cfg15 = crc32cal(sixty_four_betys, 60);
-            memcpy(sixty_four_betys, chip_cfg15, 60);
+            uint chip_cfg15 = crc32cal(sixty_four_bytes, 60);
+            memcpy(sixty_four_bytes, chip_cfg15, 60);
             // The config block must be complete before this call, because ReadHexFile embeds it.
             if (ReadHexFile(current_path + boot_name, current_path + app_name) == false)
             {
