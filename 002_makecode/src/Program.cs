@@ -417,11 +417,11 @@ namespace makecode
                 {
                     // The CRC includes the 0xFF padding, so it depends on MAIN_CODE_LENGTH, not
                     // only on the data bytes.
-                    byte[] crc32 = BitConverter.GetBytes(crc32cal(app_image, CHIP_CFG.MAIN_CODE_LENGTH - 4));
+                    byte[] crc_bytes = BitConverter.GetBytes(crc32cal(app_image, CHIP_CFG.MAIN_CODE_LENGTH - 4));
                     for (int z = 0; z < 4; z++)
                     {
                         // The CRC is stored little-endian in the last 4 bytes of the padded image.
-                        app_image[CHIP_CFG.MAIN_CODE_LENGTH - 4 + z] = crc32[z];
+                        app_image[CHIP_CFG.MAIN_CODE_LENGTH - 4 + z] = crc_bytes[z];
                     }
                 }
                 if (app_image.Length % 16 == 0)
